@@ -1,0 +1,27 @@
+using System;
+using System.Data;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+
+using System.Data.SqlClient;
+
+public partial class Transactions_AjaxShiftRequtionpage : System.Web.UI.Page
+{
+  
+    ShiftAllocationEvendata ObjShift = new ShiftAllocationEvendata();
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        DataSet ds = new DataSet();
+            // A missing or null EmpAutoID session value converts to 0, so the lookup then runs for
+            // employee ID 0 instead of failing.
+            int aEmpSearch = Convert.ToInt32(Session["EmpAutoID"]);
+            ds = ObjShift.SelectEmployeeDetails(aEmpSearch);
+            // The result is discarded unread.
+            ds.Dispose();
+    }
+}
