@@ -17,11 +17,12 @@ public partial class Transactions_AjaxShiftRequtionpage : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         DataSet ds = new DataSet();
-            // A missing or null EmpAutoID session value converts to 0, so the lookup then runs for
-            // employee ID 0 instead of failing.
+            if (Session["EmpAutoID"] == null) return;
             int aEmpSearch = Convert.ToInt32(Session["EmpAutoID"]);
             ds = ObjShift.SelectEmployeeDetails(aEmpSearch);
-            // The result is discarded unread.
+            Response.ContentType = "text/xml";
+            Response.Write(ds.GetXml());
             ds.Dispose();
+            Response.End();
     }
 }
