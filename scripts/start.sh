@@ -28,7 +28,7 @@ echo $! > "$run/sqlserver.pid"
 
 # Zoho stand-in: accounts.zoho.com and people.zoho.com point here, with a trusted local CA.
 bash "$top/scripts/zoho-hosts.sh"
-dotnet "$top/stubs/Zoho/out/Zoho.dll" > "$run/zoho.log" 2>&1 &
+dotnet "$top/stubs/Zoho/out/Zoho.dll" --cert "$run/zoho/cert.pem" --key "$run/zoho/key.pem" > "$run/zoho.log" 2>&1 &
 echo $! > "$run/zoho.pid"
 
 # Web host
