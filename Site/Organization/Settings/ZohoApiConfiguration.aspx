@@ -296,7 +296,7 @@
                                                                 <div class="panel-heading">
                                                                     <h4 class="panel-title">
                                                                         <a data-toggle="collapse" href='#zcModule<%# Eval("ModuleCode") %>' style="text-decoration: none">
-                                                                            <span style="font-weight: bold"><%#: Eval("ModuleName") %></span>
+                                                                            <span style="font-weight: bold"><%# HttpUtility.HtmlEncode(Eval("ModuleName")) %></span>
                                                                         </a>
                                                                     </h4>
                                                                 </div>
@@ -321,7 +321,7 @@
                                                                                         <label style="font-weight: normal;">Required scope</label>
                                                                                     </div>
                                                                                     <div class="col-sm-9 con-top">
-                                                                                        <code><%#: Eval("RequiredScope") %></code>
+                                                                                        <code><%# HttpUtility.HtmlEncode(Eval("RequiredScope")) %></code>
                                                                                     </div>
                                                                                 </div>
                                                                             </div>
