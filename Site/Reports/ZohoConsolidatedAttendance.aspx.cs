@@ -1,5 +1,4 @@
 using Base;
-using BusinessAccessLayer;
 using DevExpress.Web;
 using System;
 using System.Collections;
@@ -478,6 +477,7 @@ public partial class Reports_TA_UI_Report_ZohoConsolidatedAttendance : BasePage
             + to.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".xls");
         Response.BinaryWrite(workbook);
         Response.Flush();
+        Response.SuppressContent = true;
         Context.ApplicationInstance.CompleteRequest();
     }
 
