@@ -24,15 +24,20 @@ public partial class Reports_TA_UI_Report_ZohoApiAudit : Base.BasePage
     /// Wire format: decimals with a point, dates as yyyy-MM-dd.
     /// </summary>
     static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
+    protected TextBox txtFromDate, txtToDate;
+    protected Label lblMessage, lblApiDayMessage;
+    protected GridView grdDays, grdApis, grdApiDays;
+    protected Literal litLimit, litHits, litRemaining, litUsed, litCollected, litPushed, litLimitAt;
+    protected HtmlGenericControl tileHits, tileUsed, tileLimit;
 
     protected System.Web.Profile.DefaultProfile Profile
     {
-        get { return ((System.Web.UI.Page)this).Context.Profile as System.Web.Profile.DefaultProfile; }
+        get { return Context.Profile as System.Web.Profile.DefaultProfile; }
     }
 
     protected ASP.global_asax ApplicationInstance
     {
-        get { return ((System.Web.UI.Page)this).Context.ApplicationInstance as ASP.global_asax; }
+        get { return Context.ApplicationInstance as ASP.global_asax; }
     }
 
     protected override void Page_Load(object sender, EventArgs e)
@@ -121,9 +126,8 @@ public partial class Reports_TA_UI_Report_ZohoApiAudit : Base.BasePage
                            from.ToString("yyyyMMdd", Invariant) + "_" + to.ToString("yyyyMMdd", Invariant) + ".xls");
         Response.BinaryWrite(workbook);
         Response.Flush();
-        // CompleteRequest skips the rest of the page pipeline, so no page markup is appended to
-        // the workbook bytes.
-        Context.ApplicationInstance.CompleteRequest();
+        // End stops the request here, so no page markup is appended to the workbook bytes.
+        Response.End();
     }
 
     protected void grdDays_RowDataBound(object sender, GridViewRowEventArgs e)
@@ -605,7 +609,7 @@ public partial class Reports_TA_UI_Report_ZohoApiAudit : Base.BasePage
     static ICellStyle Bordered(HSSFWorkbook book)
     {
         ICellStyle style = book.CreateCellStyle();
-        style.BorderTop = style.BorderBottom = style.BorderLeft = style.BorderRight = BorderStyle.Thin;
+        style.BorderTop = style.BorderBottom = style.BorderLeft = style.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
         return style;
     }
 
