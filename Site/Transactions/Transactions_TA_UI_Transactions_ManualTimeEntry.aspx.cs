@@ -57,7 +57,7 @@ public partial class Transactions_TA_UI_Transactions_ManualTimeEntry : Base.Base
     ///自动生成的字段。
     ///若要进行修改，请将字段声明从设计器文件移到代码隐藏文件。
     ///</remarks>
-    protected global::System.Web.UI.HtmlControls.HtmlIframe iframePopup;
+    protected global::System.Web.UI.HtmlControls.HtmlGenericControl iframePopup;
     
     /// <summary>
     ///lblView 控件。
