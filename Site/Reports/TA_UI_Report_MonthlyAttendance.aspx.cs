@@ -854,7 +854,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
                     lnktbnexcel.Visible = true;
                     lnbtnClear.Visible = true;
                     lblmanual.Visible = true;
-                    lnkbtnCSV.Visible = false;
+                    lnkbtnCSV.Visible = true;
                     lnkbtnCollapse.Visible = true;
                     lnkbtnExpand.Visible = true;
                     AddDailyStatusColumns(dsEmp.Tables[0]);
@@ -1758,15 +1758,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
     }
     protected void lnkbtnExpandCollapse_Click(object sender, System.EventArgs e)
     {
-
-        if (gvData.SettingsBehavior.AutoExpandAllGroups == true)
-        {
-            gvData.SettingsBehavior.AutoExpandAllGroups = false;
-        }
-        else
-        {
-            gvData.SettingsBehavior.AutoExpandAllGroups = true;
-        }
+        gvData.SettingsBehavior.AutoExpandAllGroups = sender == lnkbtnExpand;
     }
     protected void rbReportType_SelectedIndexChanged(object sender, EventArgs e)
     {
