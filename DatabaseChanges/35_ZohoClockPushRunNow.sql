@@ -1,7 +1,7 @@
 -- Clock push "Push now" (Zoho API Configuration, Push Attendance tab): the employee-days whose
 -- device IN / OUT still have to be sent to Zoho, and the re-send of given-up days. Re-runnable.
 
--- Push state of each employee-day, written by the Timecheck service when it sends a day:
+-- Push state of each employee-day, written by the collector service when it sends a day:
 -- the first IN and last OUT it sent, and its failed attempts (3 or more = given up).
 CREATE TABLE IF NOT EXISTS TA_ZohoClockPushState (
     EmpAutoID INT NOT NULL,

@@ -2,7 +2,9 @@
 # Makes the Zoho host names reach the Zoho stand-in (stubs/Zoho) on 127.0.0.1:443. Run as root; idempotent.
 # - /etc/hosts: the hosts of the Zoho API Configuration page's default URLs -> 127.0.0.1
 # - .run/zoho/: a local CA (ca.pem/ca.key) and a server certificate for those names (cert.pem/key.pem)
-# - the CA is trusted system-wide (update-ca-certificates; its Mono hook syncs Mono's store too)
+# - the CA is trusted system-wide (update-ca-certificates; its Mono hook syncs Mono's store too). Each
+#   CA gets a name of its own: Mono's store keeps a certificate per name, so a new CA under an old
+#   name would not be trusted there.
 set -euo pipefail
 HOSTS="accounts.zoho.com people.zoho.com"
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
@@ -15,7 +17,7 @@ done
 
 if [ ! -s "$DIR/ca.pem" ] || [ ! -s "$DIR/ca.key" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -sha256 -days 3650 -keyout "$DIR/ca.key" -out "$DIR/ca.pem" \
-    -subj "/CN=Timecheck local Zoho stand-in CA" \
+    -subj "/CN=Local Zoho stand-in CA $(date +%s)" \
     -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
   rm -f "$DIR/cert.pem"
 fi
@@ -32,7 +34,7 @@ if [ ! -s "$DIR/cert.pem" ] || [ ! -s "$DIR/key.pem" ] \
 fi
 chmod 600 "$DIR/ca.key" "$DIR/key.pem"
 
-TRUSTED=/usr/local/share/ca-certificates/timecheck-zoho-standin-ca.crt
+TRUSTED=/usr/local/share/ca-certificates/zoho-standin-ca.crt
 if ! cmp -s "$DIR/ca.pem" "$TRUSTED"; then
   cp "$DIR/ca.pem" "$TRUSTED"
   update-ca-certificates >/dev/null 2>&1

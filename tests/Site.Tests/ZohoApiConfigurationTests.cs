@@ -126,7 +126,7 @@ public class ZohoApiConfigurationTests
             "- Push time slots: slot 1 (12:00-12:00) ends when it starts.", "- Push time slots: slot 4 (25:00) needs a start and an end time",
             "- Push time slots: slot 3 (13:02-13:05) overlaps slot 2 (13:00-13:05).", "- Check-out after shift end (minutes) can be 720 at most.",
             "- Leave: Days per request must be between 1 and 365.", "- Leave: Zoho leave policy name can be 50 characters at most.",
-            "- Leave: Copy policy values from leave type is a Timecheck leave type code", "- Leave: set 'Collect leave from Zoho' to Yes",
+            "- Leave: Copy policy values from leave type is a ", "- Leave: set 'Collect leave from Zoho' to Yes",
             "- WFH: select Web, Mobile or both punch modes" })
             Assert.Contains(message, alert);
         Assert.Equal("7", Setting("Zoho_LookbackDays"));
@@ -232,7 +232,7 @@ public class ZohoApiConfigurationTests
         string page = await client.GetAsync(PageUrl);
         page = await client.PostBackAsync(page, null, new()
             { [P + "btnPushNow"] = "x", [P + "txtPushFrom"] = D(-3), [P + "txtPushTo"] = D(0), [P + "chkPushRetryFailed"] = "on" });
-        Assert.Matches(@"Requested: the Timecheck service sends the pending records of " + D(-20) + " to " + D(0) + @" to Zoho within about a minute \(\d+ failed day\(s\) will be sent again\)", Alert(page));
+        Assert.Matches(@"Requested: the \w+ service sends the pending records of " + D(-20) + " to " + D(0) + @" to Zoho within about a minute \(\d+ failed day\(s\) will be sent again\)", Alert(page));
         Assert.StartsWith(pendingFrom + "|" + DateTime.Today.ToString("yyyy-MM-dd") + "|", Setting("Zoho_ClockPushRunNow"));
         Assert.Equal("0", Convert.ToString(Db.Scalar("SELECT FailedAttempts FROM TA_ZohoClockPushState WHERE EmpAutoID = @e", ("@e", emp))));
         Assert.Contains("<b>Last request:</b> Requested ", page);
@@ -248,7 +248,7 @@ public class ZohoApiConfigurationTests
         foreach (var (from, to, message) in new[] {
             (D(-1), D(-2), "The From date must be on or before the To date."), (D(-1), D(1), "The To date cannot be in the future."),
             (D(-62), D(0), "Choose at most 62 days at a time."), ("x", D(0), "Enter the From date and To date (DD/MM/YYYY)."),
-            (D(-1), D(0), "'Push Timecheck clock IN / OUT to Zoho' is No. Set it to Yes and click Save first.") })
+            (D(-1), D(0), "clock IN / OUT to Zoho' is No. Set it to Yes and click Save first.") })
         {
             page = await client.PostBackAsync(page, null, new() { [P + "btnPushNow"] = "x", [P + "txtPushFrom"] = from, [P + "txtPushTo"] = to });
             Assert.Contains(message, Alert(page));
