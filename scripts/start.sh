@@ -38,6 +38,6 @@ echo $! > "$run/fastcgi.pid"
 sed "s#@RUN@#$run#g; s#@SITE@#$top/Site#g" "$top/conf/nginx.conf" > "$run/nginx.conf"
 nginx -c "$run/nginx.conf"
 for i in $(seq 120); do
-    curl -s -o /dev/null -m 60 http://127.0.0.1:8080/Login.aspx && break; sleep 1
+    curl -sf -o /dev/null -m 60 http://127.0.0.1:8080/Login.aspx && break; sleep 1
 done
 echo "Site at http://127.0.0.1:8080/"
