@@ -49,7 +49,6 @@ CREATE TABLE IF NOT EXISTS TA_Employee (
     DepartmentId INT NULL,
     Gender CHAR(1) NULL,
     ZohoId VARCHAR(50) NULL,
-    Email VARCHAR(200) NULL,
     ParentLevelId INT NOT NULL DEFAULT 0,
     GradeLevel INT NOT NULL DEFAULT 0,
     IsActive BIT NOT NULL DEFAULT 1
@@ -98,7 +97,6 @@ CREATE TABLE IF NOT EXISTS TA_ZohoPunch (
     PunchTime DATETIME NOT NULL,
     PunchType VARCHAR(20) NOT NULL DEFAULT 'IN',
     WorkMode VARCHAR(20) NULL,
-    CollectedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
     KEY (EmpAutoID, PunchTime)
 );
 
@@ -128,7 +126,7 @@ DELIMITER $$
 
 CREATE OR REPLACE PROCEDURE Proc_TA_UserLogin(IN p_UserName NVARCHAR(100), IN p_Password NVARCHAR(200))
 BEGIN
-    SELECT u.UserId, u.UserName, u.UserGroupId AS userGroup_Id, g.UserGroupName, g.IsIndividual,
+    SELECT u.UserGroupId AS userGroup_Id, g.UserGroupName, g.IsIndividual,
            g.HasSpecialRights, g.LevelRights, IFNULL(u.EmpAutoID, 0) AS EmpAutoID,
            IFNULL(e.EmployeeCode, '') AS EmployeeCode, IFNULL(e.GradeLevel, 0) AS GradeLevel,
            IFNULL(e.ParentLevelId, 0) AS ParentLevelId,

@@ -12,11 +12,8 @@ CREATE TABLE IF NOT EXISTS TA_ManualTimeEntry (
     Reason NVARCHAR(500) NULL,
     Status VARCHAR(20) NOT NULL DEFAULT 'Pending',
     EntryType VARCHAR(10) NOT NULL DEFAULT 'MAN',
-    CreatedBy INT NULL,
-    CreatedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
     IsDeleted BIT NOT NULL DEFAULT 0,
     DeletedBy INT NULL,
-    DeletedOn DATETIME NULL,
     KEY (EmpAutoID, InTime)
 );
 
@@ -48,10 +45,10 @@ BEGIN
     ORDER BY IFNULL(m.InTime, m.OutTime) DESC, m.ManualTimeEntry_Id DESC;
 END$$
 
--- Delete keeps the row (IsDeleted) with who deleted it and when.
+-- Delete keeps the row (IsDeleted) with who deleted it.
 CREATE OR REPLACE PROCEDURE Proc_TA_DeleteManualTimeEntry(IN p_ManualTimeEntryId INT, IN p_EmpAutoId INT)
 BEGIN
-    UPDATE TA_ManualTimeEntry SET IsDeleted = 1, DeletedBy = p_EmpAutoId, DeletedOn = NOW()
+    UPDATE TA_ManualTimeEntry SET IsDeleted = 1, DeletedBy = p_EmpAutoId
     WHERE ManualTimeEntry_Id = p_ManualTimeEntryId;
 END$$
 

@@ -3,25 +3,21 @@
 
 CREATE TABLE IF NOT EXISTS TA_ZohoRegularizationRequest (
     RequestId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    ZohoRecordId VARCHAR(50) NULL,
     EmpAutoID INT NOT NULL,
     RequestDate DATE NOT NULL,
     CheckIn DATETIME NULL,
     CheckOut DATETIME NULL,
     Reason NVARCHAR(500) NULL,
     ApprovalStatus VARCHAR(20) NOT NULL DEFAULT 'Pending',
-    FetchedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
     KEY (EmpAutoID, RequestDate)
 );
 
 CREATE TABLE IF NOT EXISTS TA_ZohoWfhRequest (
     RequestId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    ZohoRecordId VARCHAR(50) NULL,
     EmpAutoID INT NOT NULL,
     WfhDate DATE NOT NULL,
     Reason NVARCHAR(500) NULL,
     ApprovalStatus VARCHAR(20) NOT NULL DEFAULT 'Pending',
-    FetchedOn DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
     KEY (EmpAutoID, WfhDate)
 );
 

@@ -24,8 +24,7 @@ CREATE TABLE IF NOT EXISTS TA_ZohoApiDailyAudit (
     LimitErrors INT NOT NULL,
     LimitReachedAt DATETIME NULL,
     FirstHit DATETIME NULL,
-    LastHit DATETIME NULL,
-    RefreshedAt DATETIME NOT NULL
+    LastHit DATETIME NULL
 );
 
 -- Calls (and records) per day and API, for the "<API> - calls" / "<API> - records" columns.
@@ -53,7 +52,7 @@ BEGIN
            IFNULL(SUM(CASE WHEN Api <> 'Clock push' THEN Records END), 0),
            IFNULL(SUM(CASE WHEN Api = 'Clock push' THEN Records END), 0),
            SUM(Api = 'Clock push' AND IsSuccess = 0), SUM(IsSuccess = 0), SUM(IFNULL(ErrorCode = 7073, 0)),
-           MIN(CASE WHEN ErrorCode = 7073 THEN CallTime END), MIN(CallTime), MAX(CallTime), NOW()
+           MIN(CASE WHEN ErrorCode = 7073 THEN CallTime END), MIN(CallTime), MAX(CallTime)
     FROM TA_ZohoApiCallLog
     WHERE CallTime >= p_From AND CallTime < p_To + INTERVAL 1 DAY
     GROUP BY DATE(CallTime);

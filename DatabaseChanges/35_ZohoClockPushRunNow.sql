@@ -10,7 +10,6 @@ CREATE TABLE IF NOT EXISTS TA_ZohoClockPushState (
     CheckOutSent DATETIME NULL,
     FailedAttempts INT NOT NULL DEFAULT 0,
     LastError NVARCHAR(1000) NULL,
-    LastAttemptOn DATETIME NULL,
     PRIMARY KEY (EmpAutoID, PunchDate)
 );
 

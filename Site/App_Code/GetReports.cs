@@ -23,8 +23,7 @@ public partial class GetReports
         {
             foreach (DictionaryEntry entry in parameters)
             {
-                string name = Convert.ToString(entry.Key);
-                command.Parameters.AddWithValue(name.StartsWith("@") ? name : "@" + name, entry.Value ?? DBNull.Value);
+                command.Parameters.AddWithValue(Convert.ToString(entry.Key), entry.Value ?? DBNull.Value);
             }
         }
         connection.Open();

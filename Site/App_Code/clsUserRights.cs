@@ -2,7 +2,4 @@
 public class clsUserRights
 {
     public const int View = 1;
-    public const int Add = 2;
-    public const int Modify = 3;
-    public const int Delete = 4;
 }

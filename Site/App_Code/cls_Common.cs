@@ -7,11 +7,10 @@ using System.Web;
 /// <summary>Helpers the pages share.</summary>
 public class cls_Common
 {
-    /// <summary>Marks the menu and page the user is on; the master page highlights it.</summary>
+    /// <summary>Marks the page the user is on for this request; the master page highlights its menu entry.</summary>
     public void menu(string menuName, string pageId)
     {
-        HttpContext.Current.Session["ActiveMenu"] = menuName;
-        HttpContext.Current.Session["ActivePageId"] = pageId;
+        HttpContext.Current.Items["ActivePageId"] = pageId;
     }
 
     /// <summary>

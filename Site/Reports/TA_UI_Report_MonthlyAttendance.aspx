@@ -137,7 +137,7 @@
     </div>
     <dx:ASPxGridView ID="gvData" runat="server" ClientInstanceName="gvData" AutoGenerateColumns="False" Visible="false" Width="100%"
         OnCustomCallback="gvData_CustomCallback" OnHtmlDataCellPrepared="gvData_HtmlDataCellPrepared">
-        <Settings ShowGroupPanel="True" ShowTitlePanel="True" HorizontalScrollBarMode="Auto" />
+        <Settings ShowTitlePanel="True" HorizontalScrollBarMode="Auto" />
         <SettingsPager Mode="ShowAllRecords" />
         <SettingsSearchPanel Visible="True" />
         <Columns>

@@ -854,7 +854,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
                     lnktbnexcel.Visible = true;
                     lnbtnClear.Visible = true;
                     lblmanual.Visible = true;
-                    lnkbtnCSV.Visible = true;
+                    lnkbtnCSV.Visible = false;
                     lnkbtnCollapse.Visible = true;
                     lnkbtnExpand.Visible = true;
                     AddDailyStatusColumns(dsEmp.Tables[0]);

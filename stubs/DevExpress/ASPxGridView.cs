@@ -4,9 +4,9 @@
 // Supported markup (register: Assembly="DevExpress.Web.v14.2, Version=14.2.17.0, ..." Namespace="DevExpress.Web"):
 // <dx:ASPxGridView ID runat AutoGenerateColumns KeyFieldName Width CssClass ClientInstanceName EnableViewState
 //     DataSourceID OnCustomCallback OnHtmlRowCreated OnHtmlRowPrepared OnHtmlDataCellPrepared>
-//   <Settings ShowGroupPanel ShowFooter ShowFilterRow ShowHeaderFilterButton ShowTitlePanel VerticalScrollBarMode
+//   <Settings ShowFilterRow ShowHeaderFilterButton ShowTitlePanel VerticalScrollBarMode
 //             VerticalScrollableHeight HorizontalScrollBarMode />   (scroll modes: Hidden | Visible | Auto)
-//   <SettingsBehavior AllowSort AllowGroup AutoExpandAllGroups />
+//   <SettingsBehavior AllowSort AutoExpandAllGroups />
 //   <SettingsPager PageSize Mode="ShowPager|ShowAllRecords" Visible />   (Visible="False" shows all rows)
 //   <SettingsSearchPanel Visible />   <SettingsText Title EmptyDataRow />
 //   <Styles CssFilePath><Header Wrap HorizontalAlign VerticalAlign CssClass /></Styles>
@@ -21,8 +21,8 @@
 //   </Columns>
 // </dx:ASPxGridView>
 // <dx:ASPxGridViewExporter ID runat GridViewID FileName Landscape PaperKind LeftMargin RightMargin MaxColumnWidth />
-// Client object (window[ClientInstanceName or ClientID]): PerformCallback(arg), ExpandAll(), CollapseAll(),
-// GotoPage(i); each is a postback to the grid; PerformCallback raises CustomCallback with arg.
+// Client object (window[ClientInstanceName or ClientID]): PerformCallback(arg), a postback to the grid that
+// raises CustomCallback with arg.
 // Groups keep the order in which their values first appear; group rows read "Caption: value".
 using System;
 using System.Collections;
@@ -94,7 +94,6 @@ namespace DevExpress.Web
         public void BeginUpdate() { }
         public void EndUpdate() { }
         public void ExpandAll() { Expanded = true; }
-        public void CollapseAll() { Expanded = false; }
         /// <summary>Clears sorting and grouping.</summary>
         public void ClearSort() { foreach (GridViewDataColumn c in columns.OfType<GridViewDataColumn>()) c.GroupIndex = -1; }
         /// <summary>Groups by the column after the groups already set; returns its group index.</summary>
@@ -377,8 +376,7 @@ namespace DevExpress.Web
             Page.ClientScript.GetPostBackEventReference(this, "");
             string uid = HttpUtility.JavaScriptStringEncode(UniqueID), name = ClientInstanceName != "" ? ClientInstanceName : ClientID;
             string script = "window['" + HttpUtility.JavaScriptStringEncode(name) + "']={PerformCallback:function(a){__doPostBack('" + uid
-                + "','C'+(a==null?'':a));},ExpandAll:function(){__doPostBack('" + uid + "','X1');},CollapseAll:function(){__doPostBack('"
-                + uid + "','X0');},GotoPage:function(i){__doPostBack('" + uid + "','P'+i);}};";
+                + "','C'+(a==null?'':a));}};";
             if (ScriptManager.GetCurrent(Page) != null) ScriptManager.RegisterStartupScript(this, typeof(ASPxGridView), ClientID, script, true);
             else Page.ClientScript.RegisterStartupScript(typeof(ASPxGridView), ClientID, script, true);
         }
@@ -388,7 +386,6 @@ namespace DevExpress.Web
             string arg = eventArgument ?? "", rest = arg.Length > 0 ? arg.Substring(1) : "";
             int page;
             if (arg.StartsWith("P") && int.TryParse(rest, out page)) PageIndex = page;
-            else if (arg.StartsWith("X")) Expanded = rest == "1";
             else if (arg.StartsWith("S")) { SearchPanelFilter = rest; PageIndex = 0; }
             else if (arg.StartsWith("C") && CustomCallback != null) CustomCallback(this, new ASPxGridViewCustomCallbackEventArgs(rest));
         }

@@ -1,6 +1,6 @@
 // Stand-in for DevExpress ASPxGridViewExporter v14.2 (DevExpress.Web.v14.2.dll): writes the grid named by
 // GridViewID (its visible columns under their captions, then all the rows it shows after filtering, group rows
-// expanded, in order) to the response as xlsx / xls (NPOI), csv or pdf (a plain text table written here:
+// expanded, in order) to the response as xlsx (NPOI), csv or pdf (a plain text table written here:
 // no PDF package is served). Own code; renders nothing on the page.
 using System;
 using System.Collections.Generic;
@@ -24,8 +24,6 @@ namespace DevExpress.Web
         public bool Landscape { get; set; }
         public int LeftMargin { get; set; } = 50;
         public int RightMargin { get; set; } = 50;
-        public int TopMargin { get; set; } = 50;
-        public int BottomMargin { get; set; } = 50;
         public int MaxColumnWidth { get; set; }
         public PaperKind PaperKind { get; set; } = PaperKind.Letter;
         public GridViewExportedRowType ExportedRowType { get; set; }
@@ -33,7 +31,6 @@ namespace DevExpress.Web
         protected override void Render(HtmlTextWriter writer) { }
 
         public void WriteXlsxToResponse() { Send(Excel(new NPOI.XSSF.UserModel.XSSFWorkbook()), "xlsx", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"); }
-        public void WriteXlsToResponse() { Send(Excel(new NPOI.HSSF.UserModel.HSSFWorkbook()), "xls", "application/vnd.ms-excel"); }
         public void WriteCsvToResponse() { Send(Csv(), "csv", "text/csv"); }
         public void WritePdfToResponse() { Send(Pdf(), "pdf", "application/pdf"); }
 
@@ -133,7 +130,7 @@ namespace DevExpress.Web
             if (PaperKind == PaperKind.A4) { w = 595; h = 842; }
             else if (PaperKind == PaperKind.A3) { w = 842; h = 1191; }
             if (Landscape) { double x = w; w = h; h = x; }
-            double left = LeftMargin * 0.72, usable = w - left - RightMargin * 0.72, top = h - TopMargin * 0.72, bottom = BottomMargin * 0.72;
+            double left = LeftMargin * 0.72, usable = w - left - RightMargin * 0.72, top = h - 36, bottom = 36;
             const double charW = 4.4, lineH = 11;
             double[] widths = header.Select((c, i) => Math.Min(60, Math.Max(c.Length, rows.Where(r => !r.Group).Select(r => r.Text[i].Length).DefaultIfEmpty(0).Max())) * charW + 8).ToArray();
             if (MaxColumnWidth > 0) widths = widths.Select(x => Math.Min(x, MaxColumnWidth * 0.75)).ToArray();

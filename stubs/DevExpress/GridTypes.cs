@@ -25,7 +25,7 @@ namespace DevExpress.Web
     public enum GridViewColumnFixedStyle { None, Left }
     public enum EditFormat { Date, DateTime, Time, Custom }
     public enum GridViewExportedRowType { All, Selected }
-    public enum GridViewPagerMode { ShowPager, ShowAllRecords, EndlessPaging }
+    public enum GridViewPagerMode { ShowPager, ShowAllRecords }
 
     /// <summary>Property bag; the grid saves every bag in its control state.</summary>
     public class StateItem
@@ -63,8 +63,6 @@ namespace DevExpress.Web
 
     public class ASPxGridViewSettings : StateItem
     {
-        public bool ShowGroupPanel { get => G("gp", false); set => S("gp", value); }
-        public bool ShowFooter { get => G("ft", false); set => S("ft", value); }
         public bool ShowFilterRow { get => G("fr", false); set => S("fr", value); }
         public bool ShowHeaderFilterButton { get => G("hf", false); set => S("hf", value); }
         public bool ShowTitlePanel { get => G("tp", false); set => S("tp", value); }
@@ -77,7 +75,6 @@ namespace DevExpress.Web
     {
         internal ASPxGridView Grid;
         public bool AllowSort { get => G("as", true); set => S("as", value); }
-        public bool AllowGroup { get => G("ag", true); set => S("ag", value); }
         /// <summary>Setting it also expands (true) or collapses (false) all groups.</summary>
         public bool AutoExpandAllGroups
         {

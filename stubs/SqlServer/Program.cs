@@ -34,7 +34,6 @@ class Session
 {
     // Declared parameters (name, mode) per "database.procedure".
     static readonly ConcurrentDictionary<string, List<(string Name, string Mode)>> ProcParams = new(StringComparer.OrdinalIgnoreCase);
-    static readonly Dictionary<int, int> ErrorNumbers = new() { [1062] = 2627, [1451] = 547, [1452] = 547, [1146] = 208, [1064] = 102, [1054] = 207 };
     static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // SQL_Latin1_General_CP1_CI_AS
     readonly TcpClient client;
     readonly NetworkStream stream;
@@ -43,7 +42,6 @@ class Session
     MySqlConnection my;
     string database;
     int packetSize = 4096;
-    long tranId;
 
     public Session(TcpClient c, string cs, int spid) { client = c; stream = c.GetStream(); baseCs = cs; this.spid = spid; }
 
@@ -61,10 +59,7 @@ class Session
                 {
                     case 18: PreLogin(w); break;
                     case 16: Login(data, w); break;
-                    case 1: SqlBatch(data, w); break;
                     case 3: Rpc(data, w); break;
-                    case 14: TransactionManager(data, w); break;
-                    case 6: w.Done(0xFD, 0x20, 0); break;
                     default: w.Error(50000, $"Unsupported TDS message type {type}.", ""); w.Done(0xFD, 0x02, 0); break;
                 }
                 Send(w.ToArray());
@@ -161,52 +156,14 @@ class Session
 
     static int SkipAllHeaders(byte[] d) => BitConverter.ToInt32(d, 0);
 
-    void SqlBatch(byte[] d, TdsWriter w)
-    {
-        int start = SkipAllHeaders(d);
-        string sql = Encoding.Unicode.GetString(d, start, d.Length - start);
-        try
-        {
-            using var cmd = new MySqlCommand(sql, Db());
-            Execute(cmd, w, 0xFD);
-        }
-        catch (Exception e) when (sql.TrimStart().StartsWith("SET ", StringComparison.OrdinalIgnoreCase))
-        {
-            Console.Error.WriteLine("ignored: " + e.Message);
-            w.Reset(); w.Done(0xFD, 0, 0);
-        }
-        catch (Exception e) { w.Reset(); WriteError(e, w, "", 0xFD); }
-    }
-
-    void TransactionManager(byte[] d, TdsWriter w)
-    {
-        int request = BitConverter.ToUInt16(d, SkipAllHeaders(d));
-        string sql = request switch { 5 => "START TRANSACTION", 7 => "COMMIT", 8 => "ROLLBACK", _ => null };
-        try
-        {
-            if (sql != null) { using var cmd = new MySqlCommand(sql, Db()); cmd.ExecuteNonQuery(); }
-            if (request == 5)
-            {
-                tranId++;
-                w.B.Write((byte)0xE3); w.B.Write((ushort)11); w.B.Write((byte)8); w.B.Write((byte)8); w.B.Write(tranId); w.B.Write((byte)0);
-            }
-            else if (request is 7 or 8)
-            {
-                w.B.Write((byte)0xE3); w.B.Write((ushort)11); w.B.Write((byte)(request == 7 ? 9 : 10)); w.B.Write((byte)0); w.B.Write((byte)8); w.B.Write(tranId);
-            }
-            w.Done(0xFD, 0, 0);
-        }
-        catch (Exception e) { w.Reset(); WriteError(e, w, "", 0xFD); }
-    }
-
     void Rpc(byte[] d, TdsWriter w)
     {
         var r = new TdsReader(d, SkipAllHeaders(d));
         int nameLen = r.U16();
-        string proc = nameLen == 0xFFFF ? (r.U16() == 10 ? "sp_executesql" : null) : r.Unicode(nameLen);
+        string proc = r.Unicode(nameLen);
         r.U16(); // option flags
         var passed = new List<(string Name, object Value)>();
-        string shortName = proc?.Split('.')[^1].Trim('[', ']');
+        string shortName = proc.Split('.')[^1].Trim('[', ']');
         try
         {
             while (r.Pos < d.Length && d[r.Pos] != 0x80 && d[r.Pos] != 0xFF)
@@ -215,36 +172,27 @@ class Session
                 r.U8(); // status flags
                 passed.Add((name, r.Value()));
             }
-            if (proc == null) throw new NotSupportedException("Only named procedures and sp_executesql are supported.");
             using var cmd = new MySqlCommand { Connection = Db() };
-            if (shortName.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+            var declared = Declared(shortName);
+            var args = new List<string>();
+            for (int i = 0; i < declared.Count; i++)
             {
-                cmd.CommandText = passed[0].Value as string;
-                foreach (var p in passed.Skip(2)) cmd.Parameters.AddWithValue("@" + p.Name, p.Value);
+                var (pn, mode) = declared[i];
+                if (mode != "IN") { args.Add("@_out" + i); continue; }
+                int k = passed.FindIndex(p => p.Name.Equals(pn, StringComparison.OrdinalIgnoreCase));
+                if (k < 0 && pn.StartsWith("p_", StringComparison.OrdinalIgnoreCase))
+                    k = passed.FindIndex(p => p.Name.Equals(pn.Substring(2), StringComparison.OrdinalIgnoreCase));
+                args.Add("?");
+                cmd.Parameters.Add(new MySqlParameter { Value = k < 0 ? DBNull.Value : passed[k].Value });
             }
-            else
-            {
-                var declared = Declared(shortName);
-                var args = new List<string>();
-                for (int i = 0; i < declared.Count; i++)
-                {
-                    var (pn, mode) = declared[i];
-                    if (mode != "IN") { args.Add("@_out" + i); continue; }
-                    int k = passed.FindIndex(p => p.Name.Equals(pn, StringComparison.OrdinalIgnoreCase));
-                    if (k < 0 && pn.StartsWith("p_", StringComparison.OrdinalIgnoreCase))
-                        k = passed.FindIndex(p => p.Name.Equals(pn.Substring(2), StringComparison.OrdinalIgnoreCase));
-                    args.Add("?");
-                    cmd.Parameters.Add(new MySqlParameter { Value = k < 0 ? DBNull.Value : passed[k].Value });
-                }
-                cmd.CommandText = $"CALL `{shortName.Replace("`", "``")}`({string.Join(", ", args)})";
-            }
-            Execute(cmd, w, 0xFE);
+            cmd.CommandText = $"CALL `{shortName.Replace("`", "``")}`({string.Join(", ", args)})";
+            Execute(cmd, w);
         }
         catch (Exception e)
         {
             ProcParams.TryRemove(database + "." + shortName, out _);
             w.Reset();
-            WriteError(e, w, proc ?? "", 0xFE);
+            WriteError(e, w, proc);
         }
     }
 
@@ -260,15 +208,14 @@ class Session
         return list;
     });
 
-    // Runs the command; each result set becomes COLMETADATA, ROWs and DONE(IN)PROC; ends with RETURNSTATUS + DONEPROC for RPCs.
-    static void Execute(MySqlCommand cmd, TdsWriter w, byte doneToken)
+    // Runs the command; each result set becomes COLMETADATA, ROWs and DONEINPROC; ends with RETURNSTATUS + DONEPROC.
+    static void Execute(MySqlCommand cmd, TdsWriter w)
     {
         using var rd = cmd.ExecuteReader();
         bool any = false;
         do
         {
             if (rd.FieldCount == 0) continue;
-            if (any && doneToken == 0xFD) w.Done(0xFD, 0x11, w.LastCount); // previous batch result set: more follows
             any = true;
             var cols = rd.GetColumnSchema();
             var kinds = cols.Select(ColumnKind).ToArray();
@@ -296,16 +243,11 @@ class Session
                 for (int i = 0; i < cols.Count; i++) w.Cell(kinds[i], rd.IsDBNull(i) ? null : rd.GetValue(i), cols[i].NumericScale ?? 0);
                 rows++;
             }
-            w.LastCount = rows;
-            if (doneToken == 0xFE) w.Done(0xFF, 0x11, rows);
+            w.Done(0xFF, 0x11, rows);
         } while (rd.NextResult());
         rd.Close();
-        if (doneToken == 0xFE)
-        {
-            w.B.Write((byte)0x79); w.B.Write(0);
-            w.Done(0xFE, any ? 0 : 0x10, any ? 0 : Math.Max(rd.RecordsAffected, 0));
-        }
-        else w.Done(0xFD, 0x10, any ? w.LastCount : Math.Max(rd.RecordsAffected, 0));
+        w.B.Write((byte)0x79); w.B.Write(0);
+        w.Done(0xFE, any ? 0 : 0x10, any ? 0 : Math.Max(rd.RecordsAffected, 0));
     }
 
     static char ColumnKind(System.Data.Common.DbColumn c)
@@ -321,7 +263,7 @@ class Session
         return 's';
     }
 
-    void WriteError(Exception e, TdsWriter w, string proc, byte doneToken)
+    void WriteError(Exception e, TdsWriter w, string proc)
     {
         int number = 50000;
         string message = e.Message;
@@ -333,11 +275,10 @@ class Session
                 string missing = message.Substring(10).Replace(" does not exist", "");
                 message = $"Could not find stored procedure '{missing.Split('.')[^1]}'.";
             }
-            else if (ErrorNumbers.TryGetValue(me.Number, out var n)) number = n;
         }
         Console.Error.WriteLine($"[{proc}] {message}");
         w.Error(number, message, proc);
-        w.Done(doneToken, 0x02, 0);
+        w.Done(0xFE, 0x02, 0);
     }
 }
 
@@ -351,60 +292,25 @@ class TdsReader(byte[] d, int pos)
 
     static readonly DateTime Base1900 = new(1900, 1, 1);
 
-    // Reads TYPE_INFO and the value of one RPC parameter.
+    // Reads TYPE_INFO and the value of one RPC parameter: the types SqlClient sends for the site's
+    // int, DateTime and string (or DBNull) values.
     public object Value()
     {
         byte type = U8();
         switch (type)
         {
-            case 0x30: return U8();                                   // INT1
-            case 0x34: return BitConverter.ToInt16(Bytes(2));         // INT2
-            case 0x38: return BitConverter.ToInt32(Bytes(4));         // INT4
-            case 0x7F: return BitConverter.ToInt64(Bytes(8));         // INT8
-            case 0x32: return U8() != 0;                              // BIT
-            case 0x3B: return (double)BitConverter.ToSingle(Bytes(4)); // FLT4
-            case 0x3E: return BitConverter.ToDouble(Bytes(8));        // FLT8
-            case 0x3D: return DateTime8(Bytes(8));                    // DATETIME
-            case 0x1F: return DBNull.Value;                           // NULL
-            case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: case 0x6E:
+            case 0x26: case 0x6F:                                     // INTN, DATETIMEN
             {
                 U8(); int len = U8();
                 if (len == 0) return DBNull.Value;
                 var b = Bytes(len);
-                return type switch
-                {
-                    0x26 => len switch { 1 => (object)b[0], 2 => BitConverter.ToInt16(b), 4 => BitConverter.ToInt32(b), _ => BitConverter.ToInt64(b) },
-                    0x68 => b[0] != 0,
-                    0x6D => len == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b),
-                    0x6F => len == 4 ? Base1900.AddDays(BitConverter.ToUInt16(b)).AddMinutes(BitConverter.ToUInt16(b, 2)) : DateTime8(b),
-                    0x24 => new Guid(b).ToString(),
-                    _ => (len == 4 ? BitConverter.ToInt32(b) : ((long)BitConverter.ToInt32(b) << 32) | BitConverter.ToUInt32(b, 4)) / 10000m,
-                };
+                if (type == 0x6F) return Base1900.AddDays(BitConverter.ToInt32(b)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) * 10 / 3.0));
+                return len == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
             }
-            case 0x6A: case 0x6C:                                     // DECIMALN / NUMERICN
-            {
-                U8(); U8(); int scale = U8(); int len = U8();
-                if (len == 0) return DBNull.Value;
-                bool positive = U8() == 1;
-                var m = new BigInteger(Bytes(len - 1), isUnsigned: true);
-                var v = (decimal)m / (decimal)BigInteger.Pow(10, scale);
-                return positive ? v : -v;
-            }
-            case 0x28: { int len = U8(); return len == 0 ? DBNull.Value : Date3(Bytes(3)); }            // DATEN
-            case 0x29: { int s = U8(), len = U8(); return len == 0 ? DBNull.Value : Time(Bytes(len), s); } // TIMEN
-            case 0x2A: case 0x2B:                                     // DATETIME2N / DATETIMEOFFSETN
-            {
-                int s = U8(), len = U8();
-                if (len == 0) return DBNull.Value;
-                var b = Bytes(len);
-                int tl = type == 0x2A ? len - 3 : len - 5;
-                var dt = Date3(b.AsSpan(tl, 3).ToArray()) + Time(b.AsSpan(0, tl).ToArray(), s);
-                return type == 0x2A ? dt : dt.AddMinutes(BitConverter.ToInt16(b, tl + 3));
-            }
-            case 0xA7: case 0xAF: case 0xE7: case 0xEF: case 0xA5: case 0xAD: // (N)(VAR)CHAR, (VAR)BINARY
+            case 0xE7:                                                // NVARCHAR
             {
                 int max = U16();
-                if (type != 0xA5 && type != 0xAD) Bytes(5);
+                Bytes(5);
                 byte[] b;
                 if (max == 0xFFFF)
                 {
@@ -420,19 +326,10 @@ class TdsReader(byte[] d, int pos)
                     if (len == 0xFFFF) return DBNull.Value;
                     b = Bytes(len);
                 }
-                return type switch { 0xE7 or 0xEF => Encoding.Unicode.GetString(b), 0xA7 or 0xAF => Encoding.Latin1.GetString(b), _ => b };
+                return Encoding.Unicode.GetString(b);
             }
             default: throw new NotSupportedException($"Unsupported parameter type 0x{type:X2}.");
         }
-    }
-
-    static DateTime DateTime8(byte[] b) => Base1900.AddDays(BitConverter.ToInt32(b)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) * 10 / 3.0));
-    static DateTime Date3(byte[] b) => DateTime.MinValue.AddDays(b[0] | b[1] << 8 | b[2] << 16);
-    static TimeSpan Time(byte[] b, int scale)
-    {
-        long v = 0;
-        for (int i = b.Length - 1; i >= 0; i--) v = (v << 8) | b[i];
-        return TimeSpan.FromTicks(v * (long)Math.Pow(10, 7 - scale));
     }
 }
 
@@ -440,12 +337,11 @@ class TdsWriter
 {
     readonly MemoryStream ms = new();
     public readonly BinaryWriter B;
-    public long LastCount;
     static readonly DateTime Base1900 = new(1900, 1, 1);
 
     public TdsWriter() { B = new BinaryWriter(ms, Encoding.Unicode); }
     public byte[] ToArray() { B.Flush(); return ms.ToArray(); }
-    public void Reset() { B.Flush(); ms.SetLength(0); LastCount = 0; }
+    public void Reset() { B.Flush(); ms.SetLength(0); }
     public void BE16(int v) { B.Write((byte)(v >> 8)); B.Write((byte)v); }
     public void BVarChar(string s) { B.Write((byte)s.Length); B.Write(Encoding.Unicode.GetBytes(s)); }
 

@@ -67,6 +67,7 @@ public class ManualTimeEntryTests
         Assert.Contains("$btn_Edit", RowHtml(page, code));
         Assert.Contains("$btn_delete", RowHtml(page, code));
         Assert.DoesNotContain("alert-info", page);
+        Assert.Contains("<li class=\"active\"><a href=\"/Transactions/TA_UI_Transactions_ManualTimeEntry.aspx\"", page);
     }
 
     [Fact]

@@ -175,15 +175,13 @@ public class TA_UI_Report_MonthlyAttendanceTests
     static string Latin(byte[] bytes) => System.Text.Encoding.Latin1.GetString(bytes);
 
     [Fact]
-    public async Task GridExportsToExcelPdfAndCsv()
+    public async Task GridExportsToExcelAndPdf()
     {
         int e = Emp("MAX1", "Grid Export Person");
         Day(e, "2025-01-02");
         var (client, page) = await Open();
         page = await client.PostBackAsync(page, P + "lnkbtnGrid", Filter("MAX1"));
-        string csv = await client.PostBackAsync(page, P + "lnkbtnCSV");
-        Assert.Equal("text/csv", client.Last.Content.Headers.ContentType.MediaType);
-        Assert.Contains("MAX1,Grid Export Person,02/01/2025", csv);
+        Assert.DoesNotContain(P + "lnkbtnCSV", page);
         await client.PostBackAsync(page, P + "lnktbnexcel");
         Assert.Equal("application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", client.Last.Content.Headers.ContentType.MediaType);
         string pdf = await client.PostBackAsync(page, P + "lnkbtnpdf");

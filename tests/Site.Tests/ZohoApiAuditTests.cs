@@ -121,7 +121,7 @@ public class ZohoApiAuditTests
         Count("2004-04-01", "2004-04-02", 4);
         // A call that came in after the last count, and a day whose calls are no longer in the log.
         Db.Exec("INSERT INTO TA_ZohoApiCallLog (CallTime, Api, IsSuccess, Records) VALUES ('2004-04-01 12:00', 'ZA Employees', 1, 10)");
-        Db.Exec("REPLACE INTO TA_ZohoApiDailyAudit VALUES ('2004-04-02', 4, 9, 0, 0, 0, 0, 0, NULL, NULL, NULL, NOW())");
+        Db.Exec("REPLACE INTO TA_ZohoApiDailyAudit VALUES ('2004-04-02', 4, 9, 0, 0, 0, 0, 0, NULL, NULL, NULL)");
 
         var (_, html) = await Post("2004-04-01", "2004-04-02", "btnRebuild");
         Assert.Equal("Audit counted again from the call log for the selected days.", Message(html));

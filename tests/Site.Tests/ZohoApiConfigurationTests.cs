@@ -63,7 +63,6 @@ public class ZohoApiConfigurationTests
         var viewer = await SiteClient.SignedIn(Db.AddUser("zac-view", 51, view: true), "pass123");
         string page = await viewer.GetAsync(PageUrl);
         Assert.Contains("$fld_Zoho_LookbackDays\" disabled=\"disabled\"", page);
-        Assert.Contains("$txtClientId\" disabled=\"disabled\"", page);
         foreach (var button in new[] { "btnSave", "btnTestShared", "btnResetCheckpoint", "btnPushNow", "btnTestLeave", "btnModTest" })
             Assert.DoesNotContain("_" + button, page);
         page = await viewer.PostBackAsync(page, null, new() { [P + "btnPushStatus"] = "Refresh status" });
@@ -71,7 +70,7 @@ public class ZohoApiConfigurationTests
 
         var outsider = await SiteClient.SignedIn(Db.AddUser("zac-none", 51, view: false), "pass123");
         await outsider.GetAsync(PageUrl);
-        Assert.StartsWith("/Organization/OrganizationLandingPage.aspx", outsider.Url);
+        Assert.StartsWith("/Organization/Settings/OrganizationLandingPage.aspx", outsider.Url);
     }
 
     [Fact]

@@ -321,7 +321,7 @@ public partial class Organization_Settings_ZohoApiConfiguration : Base.BasePage
             BindPendingGrid();
         if (!canEdit)
             btnClearLeaveToken.Visible = false;
-        txtClientId.Enabled = txtClientSecret.Enabled = txtRefreshToken.Enabled = txtLeaveRefreshToken.Enabled = canEdit;
+        txtLeaveRefreshToken.Enabled = canEdit;
 
         if (!IsPostBack)
         {
@@ -346,7 +346,7 @@ public partial class Organization_Settings_ZohoApiConfiguration : Base.BasePage
         if (rights.Tables[0].Rows.Count == 0
             || Convert.ToInt32(rights.Tables[0].Rows[0]["viewPrv"] == DBNull.Value ? (object)0 : rights.Tables[0].Rows[0]["viewPrv"]) == 0)
         {
-            Response.Redirect("~/Organization/OrganizationLandingPage.aspx");
+            Response.Redirect("OrganizationLandingPage.aspx");
             return;
         }
         DataRow row = rights.Tables[0].Rows[0];
