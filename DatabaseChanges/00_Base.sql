@@ -164,6 +164,17 @@ BEGIN
     WHERE e.EmpAutoID = p_EmpAutoID;
 END$$
 
+-- The employee search boxes' completion list: up to p_Count active employees' card numbers (Card),
+-- employee IDs (Id) that start with p_Prefix, or names (Name) that hold it, as the list search matches.
+CREATE OR REPLACE PROCEDURE Proc_TA_EmployeeAutoComplete(IN p_Field VARCHAR(10), IN p_Prefix NVARCHAR(200), IN p_Count INT)
+BEGIN
+    SELECT DISTINCT v AS Value
+    FROM (SELECT CASE p_Field WHEN 'Card' THEN SwipeCardNo WHEN 'Name' THEN EmployeeName ELSE EmployeeCode END AS v
+          FROM TA_Employee WHERE IsActive = 1) e
+    WHERE v LIKE CONCAT(IF(p_Field = 'Name', '%', ''), p_Prefix, '%')
+    ORDER BY v LIMIT p_Count;
+END$$
+
 DELIMITER ;
 
 -- Seed: the company, the SuperAdmin group with its rights on pages 26, 40 and 51, and its first user.

@@ -55,7 +55,7 @@
     <div id="divEmployeeDetails" runat="server">
         <div class="ma-row"><asp:Label ID="lblEmpSwipe" runat="server" CssClass="ma-cap" AssociatedControlID="txtSwipeCard" />
             <asp:TextBox ID="txtSwipeCard" runat="server" MaxLength="50" />
-            <cc1:AutoCompleteExtender ID="acSwipeCardNo" runat="server" TargetControlID="txtSwipeCard" /></div>
+            <cc1:AutoCompleteExtender ID="acSwipeCardNo" runat="server" ServicePath="~/EmployeeService.asmx" ServiceMethod="GetSwipeCardNos" TargetControlID="txtSwipeCard" /></div>
         <div class="ma-row"><asp:Label ID="lblEmployeeName" runat="server" AssociatedControlID="txtEmployeeName" />
             <asp:TextBox ID="txtEmployeeName" runat="server" MaxLength="200" /></div>
         <div class="ma-row"><asp:Label ID="lblEmployeeId" runat="server" AssociatedControlID="txtEmployeeId" />

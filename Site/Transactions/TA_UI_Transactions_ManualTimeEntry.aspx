@@ -41,19 +41,19 @@
                 <div class="col-sm-2"><asp:Label ID="lblEmpSwipe" runat="server"></asp:Label></div>
                 <div class="col-sm-4">
                     <asp:TextBox ID="txtSwipeCard" runat="server" CssClass="form-control" MaxLength="50"></asp:TextBox>
-                    <ajaxToolkit:AutoCompleteExtender ID="acSwipeCardNo" runat="server" TargetControlID="txtSwipeCard" MinimumPrefixLength="1" />
+                    <ajaxToolkit:AutoCompleteExtender ID="acSwipeCardNo" runat="server" ServicePath="~/EmployeeService.asmx" ServiceMethod="GetSwipeCardNos" TargetControlID="txtSwipeCard" MinimumPrefixLength="1" />
                 </div>
             </div>
             <div id="trEmpName" runat="server" class="row form-group">
                 <div class="col-sm-2"><asp:Label ID="lbl_EmployeeName" runat="server"></asp:Label></div>
                 <div class="col-sm-4">
                     <asp:TextBox ID="txt_EmpName" runat="server" CssClass="form-control" MaxLength="200"></asp:TextBox>
-                    <ajaxToolkit:AutoCompleteExtender ID="acEmpName" runat="server" TargetControlID="txt_EmpName" MinimumPrefixLength="1" />
+                    <ajaxToolkit:AutoCompleteExtender ID="acEmpName" runat="server" ServicePath="~/EmployeeService.asmx" ServiceMethod="GetEmployeeNames" TargetControlID="txt_EmpName" MinimumPrefixLength="1" />
                 </div>
                 <div class="col-sm-2"><asp:Label ID="lbl_EmployeeId" runat="server"></asp:Label></div>
                 <div class="col-sm-4">
                     <asp:TextBox ID="txtEmployeeId" runat="server" CssClass="form-control" MaxLength="50"></asp:TextBox>
-                    <ajaxToolkit:AutoCompleteExtender ID="acEmployeeId" runat="server" TargetControlID="txtEmployeeId" MinimumPrefixLength="1" />
+                    <ajaxToolkit:AutoCompleteExtender ID="acEmployeeId" runat="server" ServicePath="~/EmployeeService.asmx" ServiceMethod="GetEmployeeIds" TargetControlID="txtEmployeeId" MinimumPrefixLength="1" />
                 </div>
             </div>
             <div class="row form-group">

@@ -71,6 +71,27 @@ public class ManualTimeEntryTests
     }
 
     [Fact]
+    public async Task TheSearchBoxesSuggestActiveEmployeesFromTheCompletionServiceToASignedInUser()
+    {
+        string code = Code(), other = Code();
+        Emp(code, "C" + code);
+        Emp(other, "C" + other);
+        Db.Exec("UPDATE TA_Employee SET IsActive = 0 WHERE EmployeeCode = @c", ("@c", other));
+        var (client, page) = await Open();
+        async Task<string> Suggest(SiteClient who, string box, string prefix)
+        {
+            string url = Regex.Match(page, @"id=""ctl00_BodyContentPH_" + box + @"_list"".*?x\.open\('POST','([^']+)'", RegexOptions.Singleline).Groups[1].Value;
+            var answer = await who.Http.PostAsync(url, new StringContent("{\"prefixText\":\"" + prefix + "\",\"count\":10}", System.Text.Encoding.UTF8, "application/json"));
+            return await answer.Content.ReadAsStringAsync();
+        }
+        Assert.Equal("{\"d\":[\"" + code + "\"]}", await Suggest(client, "acEmployeeId", code[..^1]));
+        Assert.Equal("{\"d\":[\"Name " + code + "\"]}", await Suggest(client, "acEmpName", code[2..]));
+        Assert.Equal("{\"d\":[\"C" + code + "\"]}", await Suggest(client, "acSwipeCardNo", "C" + code));
+        Assert.Equal("{\"d\":[]}", await Suggest(client, "acEmployeeId", other));
+        Assert.Equal("{\"d\":[]}", await Suggest(new SiteClient(), "acEmployeeId", code));
+    }
+
+    [Fact]
     public async Task RightsOfTheGroupDecideTheControlsAndAGroupWithoutRightsIsSentAway()
     {
         string code = Code();
