@@ -69,6 +69,7 @@ CREATE TABLE IF NOT EXISTS TA_Shift (
     ShiftName NVARCHAR(100) NOT NULL,
     StartTime TIME NOT NULL,
     EndTime TIME NOT NULL,
+    LunchMinutes INT NOT NULL DEFAULT 0,
     IsActive BIT NOT NULL DEFAULT 1
 );
 

@@ -151,7 +151,7 @@ BEGIN
            IFNULL(dp.DepartmentName, '') AS BRANCHNAME, IFNULL(dg.DesignationName, '') AS DESIGNATION,
            IFNULL(c.CategoryName, '') AS CATEGORY, IFNULL(t.TypeName, '') AS EMPTYPE,
            IFNULL(TIME_FORMAT(s.StartTime, '%H:%i'), '') AS SHIFTSTART, IFNULL(TIME_FORMAT(s.EndTime, '%H:%i'), '') AS SHIFTEND,
-           Fn_TA_HHMM(0) AS LUNCHHOURS, Fn_TA_HHMM(d.LateInMinutes) AS LATEIN, Fn_TA_HHMM(d.EarlyOutMinutes) AS EARLYOUT,
+           Fn_TA_HHMM(IF(d.FirstIn IS NULL, 0, s.LunchMinutes)) AS LUNCHHOURS, Fn_TA_HHMM(d.LateInMinutes) AS LATEIN, Fn_TA_HHMM(d.EarlyOutMinutes) AS EARLYOUT,
            Fn_TA_HHMM(d.BreakMinutes) AS BREAKHOURS, IFNULL(TIME_FORMAT(d.FirstIn, '%H:%i'), '') AS INTIME,
            Fn_TA_HHMM(d.OverTimeMinutes) AS OVERTIME, IFNULL(TIME_FORMAT(d.LastOut, '%H:%i'), '') AS OUTTIME,
            Fn_TA_HHMM(ROUND(IFNULL(d.WorkHours, 0) * 60)) AS WORKHOURS, d.AttendanceStatus AS STATUS,

@@ -127,7 +127,7 @@
         <asp:Label ID="lblmanual" runat="server" Visible="false">Group by:
             <select onchange="gvData.PerformCallback(this.value)"><option value="0">Month</option><option value="1">Employee</option><option value="3">Employee and shift</option></select>
         </asp:Label>
-        <asp:LinkButton ID="btnCustWindow" runat="server" Visible="false" Text="Columns" OnClientClick="return false;" />
+        <asp:LinkButton ID="btnCustWindow" runat="server" Visible="false" Text="Columns" OnClientClick="gvData.ShowCustomizationWindow(); return false;" />
         <asp:LinkButton ID="lnktbnexcel" runat="server" Visible="false" Text="Excel" CommandName="excel" OnClick="btnExport_Click" />
         <asp:LinkButton ID="lnkbtnpdf" runat="server" Visible="false" Text="PDF" CommandName="pdf" OnClick="btnExport_Click" />
         <asp:LinkButton ID="lnkbtnCSV" runat="server" Visible="false" Text="CSV" CommandName="csv" OnClick="btnExport_Click" />

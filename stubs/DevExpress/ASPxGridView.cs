@@ -22,7 +22,8 @@
 // </dx:ASPxGridView>
 // <dx:ASPxGridViewExporter ID runat GridViewID FileName Landscape PaperKind LeftMargin RightMargin MaxColumnWidth />
 // Client object (window[ClientInstanceName or ClientID]): PerformCallback(arg), a postback to the grid that
-// raises CustomCallback with arg.
+// raises CustomCallback with arg; ShowCustomizationWindow(), which opens the list of the ShowInCustomizationForm
+// columns, where a check box shows or hides its column (a postback; the grid keeps it in its state).
 // Groups keep the order in which their values first appear; group rows read "Caption: value".
 using System;
 using System.Collections;
@@ -53,7 +54,7 @@ namespace DevExpress.Web
         readonly GridViewStyles styles = new GridViewStyles();
         readonly GridViewTemplates gridTemplates = new GridViewTemplates();
         DataTable table;
-        bool bound, building;
+        bool bound, building, customizing;
         object boundSource;
         string boundSourceId, builtSignature;
         int bindCount, pageCount;
@@ -280,16 +281,14 @@ namespace DevExpress.Web
             Controls.Add(t);
             var header = new TableHeaderRow { CssClass = "dxgvHeaderRow" };
             t.Rows.Add(header);
-            var fixedLeft = new Dictionary<GridViewDataColumn, double>();
-            double left = 0;
             foreach (var c in cols)
             {
                 var th = new TableHeaderCell { Text = HttpUtility.HtmlEncode(c.Title), CssClass = "dxgvHeader" };
-                if (!c.Width.IsEmpty) th.Width = c.Width;
+                // A declared width is also the column's least width: the table scrolls rather than squeeze it.
+                if (!c.Width.IsEmpty) { th.Width = c.Width; th.Style["min-width"] = c.Width.ToString(); }
                 styles.Header.ApplyTo(th);
                 c.HeaderStyle.ApplyTo(th);
-                if (c.FixedStyle == GridViewColumnFixedStyle.Left) { fixedLeft[c] = left; left += c.Width.Type == UnitType.Pixel ? c.Width.Value : 100; }
-                Fix(th, fixedLeft, c);
+                Fix(th, c);
                 header.Cells.Add(th);
             }
             var rows = Rows(false);
@@ -342,7 +341,7 @@ namespace DevExpress.Web
                     }
                     else td.Text = shown == "" ? "&nbsp;" : c.Encode ? HttpUtility.HtmlEncode(shown) : shown;
                     c.CellStyle.ApplyTo(td);
-                    Fix(td, fixedLeft, c);
+                    Fix(td, c);
                 }
                 RaiseRow(HtmlRowCreated, GridViewRowType.Data, r, tr, key);
                 if (HtmlDataCellPrepared != null)
@@ -352,12 +351,12 @@ namespace DevExpress.Web
             }
         }
 
-        static void Fix(TableCell cell, Dictionary<GridViewDataColumn, double> fixedLeft, GridViewDataColumn c)
+        /// <summary>A pinned cell sticks where it stands; the client script sets its left from the header cell's place.</summary>
+        static void Fix(TableCell cell, GridViewDataColumn c)
         {
-            double left;
-            if (!fixedLeft.TryGetValue(c, out left)) return;
+            if (c.FixedStyle != GridViewColumnFixedStyle.Left) return;
+            cell.CssClass = (cell.CssClass + " dxgvFixed").Trim();
             cell.Style["position"] = "sticky";
-            cell.Style["left"] = left + "px";
             cell.Style["z-index"] = "1";
             if (cell.BackColor.IsEmpty) cell.Style["background-color"] = "#fff";
         }
@@ -376,7 +375,12 @@ namespace DevExpress.Web
             Page.ClientScript.GetPostBackEventReference(this, "");
             string uid = HttpUtility.JavaScriptStringEncode(UniqueID), name = ClientInstanceName != "" ? ClientInstanceName : ClientID;
             string script = "window['" + HttpUtility.JavaScriptStringEncode(name) + "']={PerformCallback:function(a){__doPostBack('" + uid
-                + "','C'+(a==null?'':a));}};";
+                + "','C'+(a==null?'':a));},ShowCustomizationWindow:function(){document.getElementById('" + ClientID + "_cw').style.display='block';}};"
+                // Each pinned cell sticks at the place of its header cell, so it covers no other column.
+                + "(function(){var g=document.getElementById('" + ClientID + "'),t=g&&g.getElementsByTagName('table')[0],l=[];if(!t)return;"
+                + "for(var i=0;i<t.rows[0].cells.length;i++)l.push(t.rows[0].cells[i].getBoundingClientRect().left-t.getBoundingClientRect().left);"
+                + "for(var r=0;r<t.rows.length;r++)for(var i=0;i<t.rows[r].cells.length;i++){var c=t.rows[r].cells[i];"
+                + "if(/\\bdxgvFixed\\b/.test(c.className))c.style.left=l[i]+'px';}})();";
             if (ScriptManager.GetCurrent(Page) != null) ScriptManager.RegisterStartupScript(this, typeof(ASPxGridView), ClientID, script, true);
             else Page.ClientScript.RegisterStartupScript(typeof(ASPxGridView), ClientID, script, true);
         }
@@ -387,6 +391,7 @@ namespace DevExpress.Web
             int page;
             if (arg.StartsWith("P") && int.TryParse(rest, out page)) PageIndex = page;
             else if (arg.StartsWith("S")) { SearchPanelFilter = rest; PageIndex = 0; }
+            else if (arg.StartsWith("V") && rest.Contains(":")) { columns[int.Parse(rest.Split(':')[0])].Visible = rest.EndsWith(":1"); customizing = true; }
             else if (arg.StartsWith("C") && CustomCallback != null) CustomCallback(this, new ASPxGridViewCustomCallbackEventArgs(rest));
         }
 
@@ -408,6 +413,15 @@ namespace DevExpress.Web
                 + "max-height:" + settings.VerticalScrollableHeight + "px;");
             w.Write("<div class=\"dxgvCSD\"" + (scroll == "" ? "" : " style=\"" + scroll + "\"") + ">");
             RenderChildren(w);
+            w.Write("</div>");
+            // Customization window: a check box per column shown in it; a change posts back and stays open.
+            w.Write("<div id=\"" + ClientID + "_cw\" class=\"dxgvCustWindow\" style=\"display:" + (customizing ? "block" : "none")
+                + ";position:fixed;top:80px;right:20px;z-index:10;max-height:70%;overflow-y:auto;background:#fff;border:1px solid #999;padding:6px 10px\">"
+                + "<b>Columns</b> <a href=\"#\" onclick=\"this.parentNode.style.display='none';return false;\">&times;</a>");
+            for (int i = 0; i < columns.Count; i++)
+                if (columns[i].ShowInCustomizationForm)
+                    w.Write("<label style=\"display:block;font-weight:normal\"><input type=\"checkbox\"" + (columns[i].Visible ? " checked=\"checked\"" : "")
+                        + " onclick=\"__doPostBack('" + uid + "','V" + i + ":'+(this.checked?1:0))\" /> " + HttpUtility.HtmlEncode(columns[i].Title) + "</label>");
             w.Write("</div>");
             if (pageCount > 1)
             {

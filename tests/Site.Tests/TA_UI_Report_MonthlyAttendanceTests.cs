@@ -113,6 +113,30 @@ public class TA_UI_Report_MonthlyAttendanceTests
     }
 
     [Fact]
+    public async Task ColumnsWindowShowsTheLunchHoursOfTheShiftOnWorkedDaysUntilUnticked()
+    {
+        Db.Exec("INSERT IGNORE INTO TA_Shift (ShiftCode, ShiftName, StartTime, EndTime, LunchMinutes) VALUES ('MAW', 'MAW Shift', '09:00', '18:00', 45)");
+        int shift = Convert.ToInt32(Db.Scalar("SELECT ShiftId FROM TA_Shift WHERE ShiftCode = 'MAW'"));
+        int e = Emp("MAW1", "Window Person");
+        Day(e, "2025-01-02", shift: shift);
+        Day(e, "2025-01-03", "L", 0, leave: "Casual Leave", shift: shift);
+        var (client, page) = await Open();
+        page = await client.PostBackAsync(page, P + "lnkbtnGrid", Filter("MAW1"));
+        Assert.Contains("gvData.ShowCustomizationWindow();", page);
+        Assert.DoesNotContain("Lunch Hours", Headers(page));
+        string box = Regex.Match(page, @"'(V\d+):'\+\(this\.checked\?1:0\)\)"" /> Lunch Hours</label>").Groups[1].Value;
+        page = await client.PostBackAsync(page, P + "gvData", null, box + ":1");
+        page = await client.PostBackAsync(page, P + "lnkbtnExpand");
+        int lunch = Headers(page).IndexOf("Lunch Hours");
+        Assert.Equal(new[] { "00:45", "00:00" }, Rows(page).Where(r => r.Length > 1).Select(r => r[lunch]));
+        await client.PostBackAsync(page, P + "lnktbnexcel");
+        using (var xlsx = new System.IO.Compression.ZipArchive(new MemoryStream(await client.Last.Content.ReadAsByteArrayAsync())))
+            Assert.Contains("Lunch Hours", new StreamReader(xlsx.GetEntry("xl/sharedStrings.xml").Open()).ReadToEnd());
+        page = await client.PostBackAsync(page, P + "gvData", null, box + ":0");
+        Assert.DoesNotContain("Lunch Hours", Headers(page));
+    }
+
+    [Fact]
     public async Task GridLayoutsExpandCollapseAndClear()
     {
         int a = Emp("MAL1", "Layout One"), b = Emp("MAL2", "Layout Two");
