@@ -377,8 +377,8 @@ namespace DevExpress.Web
             string script = "window['" + HttpUtility.JavaScriptStringEncode(name) + "']={PerformCallback:function(a){__doPostBack('" + uid
                 + "','C'+(a==null?'':a));},ShowCustomizationWindow:function(){document.getElementById('" + ClientID + "_cw').style.display='block';}};"
                 // Each pinned cell sticks at the place of its header cell, so it covers no other column.
-                + "(function(){var g=document.getElementById('" + ClientID + "'),t=g&&g.getElementsByTagName('table')[0],l=[];if(!t)return;"
-                + "for(var i=0;i<t.rows[0].cells.length;i++)l.push(t.rows[0].cells[i].getBoundingClientRect().left-t.getBoundingClientRect().left);"
+                + "(function(){var g=document.getElementById('" + ClientID + "'),t=g&&g.getElementsByTagName('table')[0],l=[];if(!t)return;var x=t.getBoundingClientRect().left;"
+                + "for(var i=0;i<t.rows[0].cells.length;i++)l.push(t.rows[0].cells[i].getBoundingClientRect().left-x);"
                 + "for(var r=0;r<t.rows.length;r++)for(var i=0;i<t.rows[r].cells.length;i++){var c=t.rows[r].cells[i];"
                 + "if(/\\bdxgvFixed\\b/.test(c.className))c.style.left=l[i]+'px';}})();";
             if (ScriptManager.GetCurrent(Page) != null) ScriptManager.RegisterStartupScript(this, typeof(ASPxGridView), ClientID, script, true);

@@ -305,7 +305,7 @@ class TdsReader(byte[] d, int pos)
                 if (len == 0) return DBNull.Value;
                 var b = Bytes(len);
                 if (type == 0x6F) return Base1900.AddDays(BitConverter.ToInt32(b)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(b, 4) * 10 / 3.0));
-                return len == 4 ? BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
+                return len == 4 ? (object)BitConverter.ToInt32(b) : BitConverter.ToInt64(b);
             }
             case 0xE7:                                                // NVARCHAR
             {
