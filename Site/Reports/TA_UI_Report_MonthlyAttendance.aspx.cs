@@ -203,7 +203,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
 
             Page.RegisterStartupScript("SetAlertMessages", strScript);
 
-            Cache.Remove("MonthlyAttendanceVertical");
+            Session.Remove("MonthlyAttendanceGrid");
 
             LoadStrings(ci);
             UserRights();
@@ -354,10 +354,10 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
             divproducts.Style.Add("display", "none");
         }
 
-        if (Cache["MonthlyAttendanceVertical"] != null)
+        if (Session["MonthlyAttendanceGrid"] != null)
         {
 
-            gvData.DataSource = (DataSet)Cache["MonthlyAttendanceVertical"];
+            gvData.DataSource = (DataSet)Session["MonthlyAttendanceGrid"];
             ShowDailyStatusColumns(false);
 
         }
@@ -729,7 +729,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
         if (Page.IsValid)
         {
             DataSet ds = new DataSet();
-            if (rbReportType.SelectedItem.Text == "Horizontal")
+            if (rbReportType.SelectedValue == "1")
             {
                 gstrDateFormat = Convert.ToString(Session["MDateFormat"]);
                 string starDate = txtFromDate.Text.Trim();
@@ -808,7 +808,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
                 {
                     dsEmp.Tables[0].Columns.Add("Level1Details");
                 }
-                if (!dsEmp.Tables[0].Columns.Contains("Leve21Details"))
+                if (!dsEmp.Tables[0].Columns.Contains("Level2Details"))
                 {
                     dsEmp.Tables[0].Columns.Add("Level2Details");
                 }
@@ -824,8 +824,8 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
                         dsEmp.Tables[0].Rows[count]["Level1Details"] = dsEmp.Tables[1].Rows[j]["Level1Details"];
                         dsEmp.Tables[0].Rows[count]["Level2Details"] = dsEmp.Tables[1].Rows[j]["Level2Details"];
                         dsEmp.Tables[0].Rows[count]["Level3Details"] = dsEmp.Tables[1].Rows[j]["Level3Details"];
-                        count++;
                     }
+                    count++;
                 }
 
             }
@@ -888,7 +888,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
                     {
                         DisableControls();
                     }
-                    Cache["MonthlyAttendanceVertical"] = dsEmp;
+                    Session["MonthlyAttendanceGrid"] = dsEmp;
                 }
                 else
                 {
@@ -1684,8 +1684,8 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
         gvData.DataSource = null;
         gvData.DataBind();
 
-        // Remove cached report data used by the grid.
-        Cache.Remove("MonthlyAttendanceVertical");
+        // Remove the session's report data used by the grid.
+        Session.Remove("MonthlyAttendanceGrid");
 
         // Hide the grid because no report data is shown anymore.
         gvData.Visible = false;

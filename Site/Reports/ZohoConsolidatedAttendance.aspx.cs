@@ -195,9 +195,9 @@ public partial class Reports_TA_UI_Report_ZohoConsolidatedAttendance : BasePage
         isSuperAdmin = string.Equals(Convert.ToString(Session["UserGroupName"]), "SuperAdmin", StringComparison.OrdinalIgnoreCase);
         if (!isSuperAdmin && !CanViewMonthlyAttendance())
         {
-            // The false argument together with CompleteRequest ends the request without a
-            // ThreadAbortException.
-            Response.Redirect("../Landing.aspx", false);
+            // The true argument ends the response here, so no postback event (View, Export) runs
+            // after the failed rights check.
+            Response.Redirect("../Landing.aspx", true);
             Context.ApplicationInstance.CompleteRequest();
             return;
         }
@@ -675,8 +675,9 @@ public partial class Reports_TA_UI_Report_ZohoConsolidatedAttendance : BasePage
     private static string RuleHtml(string text)
     {
         string encoded = HttpUtility.HtmlEncode(text);
-        // The bold covers only "Shift-…" up to the first colon, and only at the start of the text.
-        encoded = Regex.Replace(encoded, @"^(Shift-[^:\n]*:)", "<b>$1</b>");
+        // The bold covers only "Shift-…" up to the first colon that ends the label (a colon inside
+        // a clock time such as 09:00 does not), and only at the start of the text.
+        encoded = Regex.Replace(encoded, @"^(Shift-[^\n]*?:)(?=\s|$)", "<b>$1</b>");
         return encoded.Replace("Deviated Details:", "<b>Deviated Details:</b>");
     }
 
@@ -689,7 +690,7 @@ public partial class Reports_TA_UI_Report_ZohoConsolidatedAttendance : BasePage
         var parts = new List<int[]>();
         if (text.StartsWith("Shift-", StringComparison.OrdinalIgnoreCase))
         {
-            int colon = text.IndexOf(':');
+            int colon = Regex.Match(text, @":(?=\s|$)").Index;
             if (colon > 0)
             {
                 parts.Add(new[] { 0, colon + 1 });

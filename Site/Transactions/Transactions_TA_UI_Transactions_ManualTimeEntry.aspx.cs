@@ -1025,13 +1025,15 @@ public partial class Transactions_TA_UI_Transactions_ManualTimeEntry : Base.Base
 
     /// <summary>
     /// Timer refreshes only apply to the manual view. They go through FillGrid_Search, so the
-    /// filters are checked again on each tick.
+    /// filters are checked again on each tick, and then keep the grid page the user is on.
     /// </summary>
     protected void Timer1_Tick(object sender, EventArgs e) {
         if (ZohoView != "Manual") {
             return;
         }
+        int pageIndex = GridView1.PageIndex;
         FillGrid_Search();
+        GridView1.PageIndex = pageIndex;
     }
 
     protected void btnImport_Click(object sender, EventArgs e) {

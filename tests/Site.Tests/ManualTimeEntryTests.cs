@@ -132,6 +132,19 @@ public class ManualTimeEntryTests
     }
 
     [Fact]
+    public async Task TheTimerKeepsTheGridPageTheUserIsOn()
+    {
+        string code = Code();
+        int emp = Emp(code);
+        for (int i = 1; i <= 21; i++) Entry(emp, Sql(-i, "09:00"));
+        var (client, page) = await Open();
+        page = await client.PostBackAsync(await Search(client, page, code), P + "GridView1", null, "P1");
+        Assert.Contains(" | " + D(-21) + " | ", Rows(page).Single());
+        page = await client.PostBackAsync(page, P + "Timer1");
+        Assert.Contains(" | " + D(-21) + " | ", Rows(page).Single());
+    }
+
+    [Fact]
     public async Task AReversedRangeShowsTheMessageAndAHalfFilledRangeListsNothing()
     {
         string code = Code();

@@ -158,6 +158,20 @@ public class TA_UI_Report_MonthlyAttendanceTests
     }
 
     [Fact]
+    public async Task EachUsersGridKeepsItsOwnRowsWhenAnotherUserShowsAGrid()
+    {
+        Day(Emp("MAU1", "User One Person"), "2025-01-10");
+        Day(Emp("MAU2", "User Two Person"), "2025-01-10");
+        var (one, page) = await Open();
+        page = await one.PostBackAsync(page, P + "lnkbtnGrid", Filter("MAU1"));
+        var (two, other) = await Open();
+        await two.PostBackAsync(other, P + "lnkbtnGrid", Filter("MAU2"));
+        string expanded = await one.PostBackAsync(page, P + "lnkbtnExpand");
+        Assert.Contains("User One Person", expanded);
+        Assert.DoesNotContain("User Two Person", expanded);
+    }
+
+    [Fact]
     public async Task DailyStatusShowsTheProcessedDayAndColoursBypassedCells()
     {
         int e = Emp("MAD1", "Daily Person");

@@ -141,6 +141,7 @@ public class ZohoApiAuditTests
 
         var (client, _) = await Post("2005-05-01", "2005-05-02", "btnExport");
         Assert.Equal("application/vnd.ms-excel", client.Last.Content.Headers.ContentType.MediaType);
+        Assert.DoesNotContain("</html>", System.Text.Encoding.Latin1.GetString(await client.Last.Content.ReadAsByteArrayAsync()));
         var book = new HSSFWorkbook(await client.Last.Content.ReadAsStreamAsync());
         Assert.Equal(new[] { "Per day", "Per API" }, Enumerable.Range(0, book.NumberOfSheets).Select(book.GetSheetName));
         Assert.Equal("API hits", book.GetSheet("Per day").GetRow(2).GetCell(2).StringCellValue);

@@ -79,6 +79,13 @@ public class ZohoConsolidatedAttendanceTests
         var denied = await SiteClient.SignedIn(Db.AddUser("zcno" + code.ToLowerInvariant(), 40, false), "pass123");
         await denied.GetAsync(PageUrl);
         Assert.StartsWith("/Landing.aspx", denied.Url);
+        var fields = SiteClient.FormFields(page);
+        fields[P + "btnExport"] = "x";
+        fields[P + "txtEmployeeCode"] = code;
+        var raw = new HttpClient(new HttpClientHandler { CookieContainer = denied.Cookies, AllowAutoRedirect = false }) { BaseAddress = new Uri(SiteClient.Root) };
+        var posted = await raw.PostAsync(PageUrl, new FormUrlEncodedContent(fields));
+        Assert.Equal(System.Net.HttpStatusCode.Redirect, posted.StatusCode);
+        Assert.DoesNotContain(code, await posted.Content.ReadAsStringAsync());
     }
 
     [Fact]

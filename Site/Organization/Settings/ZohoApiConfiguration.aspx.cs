@@ -696,6 +696,8 @@ public partial class Organization_Settings_ZohoApiConfiguration : Base.BasePage
             return;
         }
         txtResetFrom.Text = "";
+        // The Initial from date box shows the reset date too, so a Save on this page keeps it.
+        ((TextBox)FieldControl(CollectionFields.First(f => f.Key == "Zoho_InitialFromDate"))).Text = from.ToString(DisplayDateFormat, CultureInfo.InvariantCulture);
         BindShared(objZoho.GetSettings(), objZoho.GetModules());
         Alert("The next collection cycle will collect again from " + from.ToString(DisplayDateFormat, CultureInfo.InvariantCulture)
             + ". Duplicate punches are ignored.\n\nThat window is read once with the Entries (date range) API, then the collector goes back to the Attendance API setting.");
