@@ -148,8 +148,8 @@ public partial class Reports_TA_UI_Report_ZohoApiAudit : Base.BasePage
         DataRowView row = (DataRowView)e.Row.DataItem;
         // Rows whose API name starts with "99." get the total style. The limit error check below
         // can still add the bad class to them.
-        bool warn = Convert.ToString(row["API"], Invariant).StartsWith("99.", StringComparison.Ordinal);
-        string css = warn ? "za-total" : "";
+        bool total = Convert.ToString(row["API"], Invariant).StartsWith("99.", StringComparison.Ordinal);
+        string css = total ? "za-total" : "";
         if (IntOf(row["Daily limit errors (7073)"]) > 0) css += " za-bad";
         // Trim removes the leading space when only the bad class applies, and leaves an empty
         // class when neither applies.
