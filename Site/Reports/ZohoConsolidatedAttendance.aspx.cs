@@ -600,8 +600,7 @@ public partial class Reports_TA_UI_Report_ZohoConsolidatedAttendance : BasePage
         switch (fmt)
         {
             case Fmt.Date:
-                DateTime d = Convert.ToDateTime(value);
-                return d.ToString(ShowDateFormat, CultureInfo.InvariantCulture);
+                return Convert.ToDateTime(value).ToString(ShowDateFormat, CultureInfo.InvariantCulture);
             case Fmt.Time:
                 return Convert.ToDateTime(value).ToString(ShowTimeFormat, CultureInfo.InvariantCulture);
             case Fmt.Number:
@@ -635,23 +634,21 @@ public partial class Reports_TA_UI_Report_ZohoConsolidatedAttendance : BasePage
                 fmts.Add(def);
             }
         }
+        int key = 0;
+        foreach (DataRow row in data.Rows)
         {
-            int key = 0;
-            foreach (DataRow row in data.Rows)
+            DataRow dest = dt.NewRow();
+            dest["RowKey"] = key++;
+            foreach (object[] def in fmts)
             {
-                DataRow dest = dt.NewRow();
-                dest["RowKey"] = key++;
-                foreach (object[] def in fmts)
-                {
-                    string value = CellText(row, (string)def[0], (Fmt)def[2]);
-                    // Only the rule status becomes HTML. All other cells stay plain text, because
-                    // the grid encodes them.
-                    dest[(string)def[0]] = (string)def[0] == "BypassRuleStatus" ? RuleHtml(value) : (object)value;
-                }
-                dt.Rows.Add(dest);
+                string value = CellText(row, (string)def[0], (Fmt)def[2]);
+                // Only the rule status becomes HTML. All other cells stay plain text, because
+                // the grid encodes them.
+                dest[(string)def[0]] = (string)def[0] == "BypassRuleStatus" ? RuleHtml(value) : value;
             }
-            return dt;
+            dt.Rows.Add(dest);
         }
+        return dt;
     }
 
     /// <summary>An out punch on the next calendar day gets "(next day)".</summary>
@@ -940,7 +937,7 @@ public partial class Reports_TA_UI_Report_ZohoConsolidatedAttendance : BasePage
             {
                 // 15 points per estimated line, capped at 409, the Excel row height limit. Four
                 // lines give 60 points.
-                excelRow.HeightInPoints = (float)Math.Min(409, 15 * maxLines);
+                excelRow.HeightInPoints = Math.Min(409, 15 * maxLines);
             }
         }
         // The freeze pane keeps ID, name and date plus the title and header rows in view.
