@@ -855,8 +855,8 @@ public partial class Transactions_TA_UI_Transactions_ManualTimeEntry : Base.Base
         source_Language = Convert.ToString(Session["Session_ActiveLanguage"]);
         rm = new ResourceManager(source_Language, Assembly.Load("App_GlobalResources"));
         ci = System.Threading.Thread.CurrentThread.CurrentCulture;
-        Label lblReason = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, (DevExpress.Web.GridViewDataColumn)null, "lbl_reason");
-        Label lblInPunchType = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, (DevExpress.Web.GridViewDataColumn)null, "lbl_InPunchType");
+        Label lblReason = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, null, "lbl_reason");
+        Label lblInPunchType = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, null, "lbl_InPunchType");
         if (lblInPunchType != null) {
             // Only these exact English values are translated. Any other text, and empty text, is
             // shown unchanged.
@@ -875,7 +875,7 @@ public partial class Transactions_TA_UI_Transactions_ManualTimeEntry : Base.Base
                 case "Official Out": lblInPunchType.Text = rm.GetString("PunchType_OfficialOut", ci); break;
             }
         }
-        Label lblOutPunchType = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, (DevExpress.Web.GridViewDataColumn)null, "lbl_OutPunchType");
+        Label lblOutPunchType = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, null, "lbl_OutPunchType");
         if (lblOutPunchType != null) {
             switch (lblOutPunchType.Text) {
                 case "In": lblOutPunchType.Text = rm.GetString("PunchType_In", ci); break;
@@ -906,7 +906,7 @@ public partial class Transactions_TA_UI_Transactions_ManualTimeEntry : Base.Base
         if (outTime != "") {
             e.Row.Cells[7].Text = Convert.ToDateTime(outTime).ToString(timeFormat);
         }
-        Label lblStatus = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, (DevExpress.Web.GridViewDataColumn)null, "lbl_status");
+        Label lblStatus = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, null, "lbl_status");
         if (lblStatus != null) {
             switch (lblStatus.Text) {
                 case "Approved": lblStatus.Text = rm.GetString("btn_Approved", ci); break;
@@ -918,7 +918,7 @@ public partial class Transactions_TA_UI_Transactions_ManualTimeEntry : Base.Base
         // Regularization rows are marked in bold with a tooltip, and their type text is left as it
         // is.
         if (Convert.ToString(e.GetValue("EntryType")) == "REG") {
-            Label lblEntryType = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, (DevExpress.Web.GridViewDataColumn)null, "lblEntryType");
+            Label lblEntryType = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, null, "lblEntryType");
             if (lblEntryType != null) {
                 lblEntryType.Font.Bold = true;
                 lblEntryType.ToolTip = "Regularization (Zoho)";
@@ -927,7 +927,7 @@ public partial class Transactions_TA_UI_Transactions_ManualTimeEntry : Base.Base
         // A row whose reason starts with "WFH - Zoho" gets "WFH" as its type label, in any letter
         // case, and the full reason goes into the tooltip.
         if (lblReason != null && lblReason.Text.StartsWith("WFH - Zoho", StringComparison.OrdinalIgnoreCase)) {
-            Label lblEntryType = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, (DevExpress.Web.GridViewDataColumn)null, "lblEntryType");
+            Label lblEntryType = (Label)GridView1.FindRowCellTemplateControl(e.VisibleIndex, null, "lblEntryType");
             if (lblEntryType != null) {
                 lblEntryType.Text = "WFH";
                 lblEntryType.ToolTip = lblReason.Text;
