@@ -170,8 +170,8 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
         gvData.Styles.CssFilePath = Convert.ToString(Session["GridCSS"]);
 
         //Display the company level Value    
-        string pagingmode = Convert.ToString(Session["Session_ActiveLanguage"]);
-        rm = new ResourceManager(pagingmode, System.Reflection.Assembly.Load("App_GlobalResources"));
+        string activeLanguage = Convert.ToString(Session["Session_ActiveLanguage"]);
+        rm = new ResourceManager(activeLanguage, System.Reflection.Assembly.Load("App_GlobalResources"));
         ci = Thread.CurrentThread.CurrentCulture;
         site.SiteMapProvider = Convert.ToString(Session["SiteMapProvider"]);
         string strScript = "";
@@ -390,11 +390,11 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
     }
     public void BindShift()
     {
-        ShiftEvenData objGrade = new ShiftEvenData();
-        DataSet dsGrade = new DataSet();
-        dsGrade = objGrade.SelectShift(Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["LevelRights"]), 0);
-        ListItem lstGrade;
-        foreach (DataRow r in dsGrade.Tables[0].Rows)
+        ShiftEvenData objShift = new ShiftEvenData();
+        DataSet dsShift = new DataSet();
+        dsShift = objShift.SelectShift(Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["LevelRights"]), 0);
+        ListItem lstShift;
+        foreach (DataRow r in dsShift.Tables[0].Rows)
         {
             switch (Convert.ToString(r["Shift_Name"]))
             {
@@ -403,17 +403,17 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
                     break;
             }
         }
-        if (dsGrade.Tables[0].Rows.Count > 0)
+        if (dsShift.Tables[0].Rows.Count > 0)
         {
-            ddlShift.DataSource = dsGrade;
+            ddlShift.DataSource = dsShift;
             ddlShift.DataTextField = "Shift_Name";
             ddlShift.DataValueField = "Shift_Id";
             ddlShift.DataBind();
         }
-        lstGrade = new ListItem();
-        lstGrade.Value = "0";
-        lstGrade.Text = rm.GetString("ExportData_All", ci);
-        ddlShift.Items.Insert(0, lstGrade);
+        lstShift = new ListItem();
+        lstShift.Value = "0";
+        lstShift.Text = rm.GetString("ExportData_All", ci);
+        ddlShift.Items.Insert(0, lstShift);
         BindTitle(ddlShift); //binding tooltip
     }
     private void BindTitle(DropDownList ddl)
@@ -670,7 +670,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
             empName = Convert.ToString(txtEmployeeName.Text);
             empId = Convert.ToString(txtEmployeeId.Text.Trim());
             employeeName = txtEmployeeName.Text.Replace("'", "''");
-            Level = rptcommon.getNodes((int)Convert.ToInt16(Session["parentLevelId"]), Convert.ToString(Session["LevelRights"]));
+            Level = rptcommon.getNodes(Convert.ToInt16(Session["parentLevelId"]), Convert.ToString(Session["LevelRights"]));
         }
 
         if (Session["ReportsBasedOn"] != null)
@@ -697,26 +697,26 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
         {
              if (Convert.ToString(Session["packageID"]) != "" && Convert.ToString(Session["packageID"]) == "161")
             {
-                    ds = rptEmp.SelectMonthlyAttendance_Torveza(MinWorkHours, dtFrom, dtTo, employeeName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, (int)Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt64(strEmpAutoId),0);
+                    ds = rptEmp.SelectMonthlyAttendance_Torveza(MinWorkHours, dtFrom, dtTo, employeeName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt64(strEmpAutoId),0);
 
              }
              else
              {
-                 ds = rptEmp.SelectMonthlyAttendanceReport("Proc_TA_RptMonthlyAttendance", MinWorkHours, dtFrom, dtTo, empName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, (int)Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt64(strEmpAutoId), 0);
+                 ds = rptEmp.SelectMonthlyAttendanceReport("Proc_TA_RptMonthlyAttendance", MinWorkHours, dtFrom, dtTo, empName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt64(strEmpAutoId), 0);
              }
             
         }
         else if (rbReportType.SelectedValue == "3")
         {
-            ds = rptEmp.SelectMonthlyAttendanceReport("Proc_TA_RptMonthlyAttendance", MinWorkHours, dtFrom, dtTo, empName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, (int)Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt64(strEmpAutoId), 0);
+            ds = rptEmp.SelectMonthlyAttendanceReport("Proc_TA_RptMonthlyAttendance", MinWorkHours, dtFrom, dtTo, empName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt64(strEmpAutoId), 0);
         }
         else if (rbReportType.SelectedValue == "4")
         {
-            ds = rptEmp.SelectMonthlyAttendanceReport("Proc_TA_RptMonthlyAttendanceBreakHours", MinWorkHours, dtFrom, dtTo, empName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, (int)Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt64(strEmpAutoId), 0);
+            ds = rptEmp.SelectMonthlyAttendanceReport("Proc_TA_RptMonthlyAttendanceBreakHours", MinWorkHours, dtFrom, dtTo, empName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt64(strEmpAutoId), 0);
         }
         else
         {
-            ds = rptEmp.SelectMonthlyAttendanceDetailReport(MinWorkHours, dtFrom, dtTo, employeeName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, (int)Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt32(Session["EmpAutoID"]));
+            ds = rptEmp.SelectMonthlyAttendanceDetailReport(MinWorkHours, dtFrom, dtTo, employeeName, Level, empId, Convert.ToInt32(ddlEmpCatagory.SelectedValue), Convert.ToInt32(ddlEmpType.SelectedValue), Convert.ToString(Session["UserGroupName"]), Convert.ToString(Session["GradeLevel"]), strSwipeCard, Convert.ToInt16(Session["parentLevelId"]), Convert.ToInt32(ddlDesignation.SelectedValue), ddlGender.SelectedValue, shift, Convert.ToInt32(ddlDataLoading.SelectedValue), Convert.ToInt32(Session["EmpAutoID"]));
         }
         return ds;
     }
@@ -935,7 +935,6 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
     private void OpenreportViewer(string redirection)
     {
         string strScript = "";
-        strScript = "";
         strScript = "<!DOCTYPE html PUBLIC '-//W3C//DTD XHTML 1.0 Transitional//EN' 'http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd'>";
         strScript = strScript + "<meta http-equiv='X-UA-Compatible' content='IE=edge' />";
         strScript = strScript + "<script language='javascript'>";
@@ -969,7 +968,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
                 {
                     empId = Convert.ToString(txtEmployeeId.Text.Trim());
                     employeeName = txtEmployeeName.Text.Replace("'", "''");
-                    Level = rptcommon.getNodes((int)Convert.ToInt16(Session["parentLevelId"]), Convert.ToString(Session["LevelRights"]));
+                    Level = rptcommon.getNodes(Convert.ToInt16(Session["parentLevelId"]), Convert.ToString(Session["LevelRights"]));
                     if (Level.Contains(","))
                         Level = Level.Replace(",", "~");
                     if (employeeName.Contains(","))
@@ -1253,7 +1252,7 @@ public class Reports_TA_UI_Report_MonthlyAttendance : Base.BasePage, System.Web.
         IRow row = worksheet.CreateRow(i);
         if (Convert.ToInt16(Session["parentLevelId"]) != 0)
         {
-            dtHeader = rptEmp.getHeader((int)Convert.ToInt16(Session["parentLevelId"]));
+            dtHeader = rptEmp.getHeader(Convert.ToInt16(Session["parentLevelId"]));
             if (dtHeader.Rows.Count > 0)
             {
                 row.CreateCell(0).SetCellValue(Convert.ToString(dtHeader.Rows[0][0]));
