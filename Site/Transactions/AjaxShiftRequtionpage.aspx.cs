@@ -18,8 +18,8 @@ public partial class Transactions_AjaxShiftRequtionpage : System.Web.UI.Page
     {
         DataSet ds = new DataSet();
             if (Session["EmpAutoID"] == null) return;
-            int aEmpSearch = Convert.ToInt32(Session["EmpAutoID"]);
-            ds = ObjShift.SelectEmployeeDetails(aEmpSearch);
+            int empAutoId = Convert.ToInt32(Session["EmpAutoID"]);
+            ds = ObjShift.SelectEmployeeDetails(empAutoId);
             Response.ContentType = "text/xml";
             Response.Write(ds.GetXml());
             ds.Dispose();
